@@ -136,5 +136,32 @@ namespace ZipReader.Tests
             Assert.Null(extraField.filename);
             Assert.Contains("Error reading extra data.", output);
         }
+
+        [Fact]
+        public void ValuesDoNotLeakIntoTheNextEntry()
+        {
+            ExtraField.ExtraField extraField = new ExtraField.ExtraField();
+            Read(extraField, UnicodePath(0xCBF43926, "a.txt").Concat(Block(0x0001, new byte[8], new byte[8])).ToArray(), false, 0xFFFFFFFF);
+            Assert.Equal("a.txt", extraField.filename);
+
+            Read(extraField, Block(0x5855, Unix(2019, 5, 1), Unix(2019, 6, 1)), false);
+
+            Assert.Null(extraField.filename);
+            Assert.Null(extraField.zip64UnCompressedSize);
+            Assert.Null(extraField.zip64CompressedSize);
+        }
+
+        [Fact]
+        public void AShortReadBlockDoesNotShiftTheNextOne()
+        {
+            ExtraField.ExtraField extraField = new ExtraField.ExtraField();
+            byte[] field = Block(0x5855, Unix(2019, 5, 1), Unix(2019, 6, 1), new byte[] { 0xE8, 0x03, 0xE8, 0x03 })
+                .Concat(UnicodePath(0xCBF43926, "grüße.txt")).ToArray();
+
+            string output = Read(extraField, field, false);
+
+            Assert.Contains("Error reading extra data.", output);
+            Assert.Equal("grüße.txt", extraField.filename);
+        }
     }
 }

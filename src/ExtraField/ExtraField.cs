@@ -30,11 +30,15 @@ namespace ZipReader.ExtraField
 
                     sbyte vendorVersion = 0;
                     // Reset per call so that values from a previous entry do not leak into this
-                    // one; the zip64 and filename fields are not reset.
+                    // one.
                     isZip64 = false;
                     modifiedTime = null;
                     accessedTime = null;
                     createdTime = null;
+                    zip64UnCompressedSize = null;
+                    zip64CompressedSize = null;
+                    zip64RelativeOffsetOfLocalHeader = null;
+                    filename = null;
 
                     // A block needs at least 4 bytes for its id and length; trailing bytes shorter
                     // than that are left unread and the loop ends.
@@ -172,12 +176,12 @@ namespace ZipReader.ExtraField
                                 Console.WriteLine(Utils.Str(br) + " : " + Utils.Str(extra = br.ReadBytes(dSize)) + " : Unused");
                                 break;
                         }
-                        // This is only a warning: reading continues from the current position
-                        // rather than from extraStartPos + dSize, so a short or long read shifts
-                        // the parsing of every following block.
+                        // A short or long read is reported, and reading goes on from the end of
+                        // the block so that the following blocks are not shifted.
                         if (ms.Position != (extraStartPos + dSize))
                         {
                             Console.WriteLine("Error reading extra data.");
+                            ms.Position = extraStartPos + dSize;
                         }
                     }
                     Console.WriteLine("----------------------------------");

@@ -146,13 +146,13 @@ namespace ZipReader.ExtraField
                                 // name; on a mismatch the Unicode name is not read and the block
                                 // is reported as misread.
                                 Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(4))} : filename crc {BitConverter.ToUInt32(extra):x8}");
-                                uint id = BitConverter.ToUInt32(extra);
+                                uint storedCrc = BitConverter.ToUInt32(extra);
 
                                 CRC crc = new CRC();
                                 crc.SlurpBlock(bFilename, 0, bFilename.Length);
-                                uint uCRCu = crc.Crc32ResultU;
+                                uint filenameCrc = crc.Crc32ResultU;
 
-                                if (id == uCRCu)
+                                if (storedCrc == filenameCrc)
                                 {
                                     // The name fills the rest of the block after the 1-byte
                                     // version and the 4-byte CRC; for example, dSize 12 leaves 7

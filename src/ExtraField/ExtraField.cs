@@ -95,9 +95,9 @@ namespace ZipReader.ExtraField
                                     Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(8))} : 64-bit NTFS file last modififcation time {(modifiedTime = Utils.UtcTicksFromNtfsDateTime(BitConverter.ToInt64(extra)))}");
                                     Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(8))} : 64-bit NTFS file last access time {(accessedTime = Utils.UtcTicksFromNtfsDateTime(BitConverter.ToInt64(extra)))}");
                                     Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(8))} : 64-bit NTFS file creation time {(createdTime = Utils.UtcTicksFromNtfsDateTime(BitConverter.ToInt64(extra)))}");
-                                    Console.WriteLine("modtime = " + new DateTime((long)modifiedTime)!.ToString());
-                                    Console.WriteLine("Acctime = " + new DateTime((long)accessedTime)!.ToString());
-                                    Console.WriteLine("Cretime = " + new DateTime((long)createdTime)!.ToString());
+                                    Console.WriteLine("modtime = " + new DateTime((long)modifiedTime).ToString());
+                                    Console.WriteLine("Acctime = " + new DateTime((long)accessedTime).ToString());
+                                    Console.WriteLine("Cretime = " + new DateTime((long)createdTime).ToString());
                                 }
                                 break;
                             case 0x4453:
@@ -114,7 +114,7 @@ namespace ZipReader.ExtraField
                                 if ((flags & 0b_0000_0001) == 1)
                                 {
                                     Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(4))} : modification time {(modifiedTime = Utils.UtcTicksFromUnixDateTime(BitConverter.ToInt32(extra)))}");
-                                    Console.WriteLine("Umodtime = " + new DateTime((long)modifiedTime)!.ToString());
+                                    Console.WriteLine("Umodtime = " + new DateTime((long)modifiedTime).ToString());
                                 }
                                 // In the central directory only the modification time is read,
                                 // even when the flags announce more.
@@ -123,12 +123,12 @@ namespace ZipReader.ExtraField
                                     if ((flags & 0b_0000_0010) == 2)
                                     {
                                         Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(4))} : accessed time {(accessedTime = Utils.UtcTicksFromUnixDateTime(BitConverter.ToInt32(extra)))}");
-                                        Console.WriteLine("Uacctime = " + new DateTime((long)accessedTime)!.ToString());
+                                        Console.WriteLine("Uacctime = " + new DateTime((long)accessedTime).ToString());
                                     }
                                     if ((flags & 0b_0000_0100) == 4)
                                     {
                                         Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(4))} : creation time {(createdTime = Utils.UtcTicksFromUnixDateTime(BitConverter.ToInt32(extra)))}");
-                                        Console.WriteLine("Ucretime = " + new DateTime((long)createdTime)!.ToString());
+                                        Console.WriteLine("Ucretime = " + new DateTime((long)createdTime).ToString());
                                     }
                                 }
                                 break;
@@ -136,9 +136,9 @@ namespace ZipReader.ExtraField
                                 // This block stores the access time before the modification time,
                                 // the reverse of the 0x5455 order.
                                 Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(4))} : accessed time {(accessedTime = Utils.UtcTicksFromUnixDateTime(BitConverter.ToInt32(extra)))}");
-                                Console.WriteLine("Uacctime = " + new DateTime((long)accessedTime)!.ToString());
+                                Console.WriteLine("Uacctime = " + new DateTime((long)accessedTime).ToString());
                                 Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(4))} : modification time {(modifiedTime = Utils.UtcTicksFromUnixDateTime(BitConverter.ToInt32(extra)))}");
-                                Console.WriteLine("Umodtime = " + new DateTime((long)modifiedTime)!.ToString());
+                                Console.WriteLine("Umodtime = " + new DateTime((long)modifiedTime).ToString());
                                 break;
                             case 0x7075:
                                 Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(1))} : version {(vendorVersion = (sbyte)extra[0]):X2}");

@@ -28,7 +28,6 @@ namespace ZipReader.ExtraField
                 {
                     int extraFieldLength = extraField.Length;
 
-                    sbyte vendorVersion = 0;
                     // Reset per call so that values from a previous entry do not leak into this
                     // one.
                     isZip64 = false;
@@ -141,7 +140,7 @@ namespace ZipReader.ExtraField
                                 Console.WriteLine("Umodtime = " + new DateTime((long)modifiedTime).ToString());
                                 break;
                             case 0x7075:
-                                Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(1))} : version {(vendorVersion = (sbyte)extra[0]):X2}");
+                                Console.WriteLine($"{Utils.Str(br)} : {Utils.Str(extra = br.ReadBytes(1))} : version {extra[0]:X2}");
                                 // The stored CRC must match the CRC-32 of the raw header file
                                 // name; on a mismatch the Unicode name is not read and the block
                                 // is reported as misread.
